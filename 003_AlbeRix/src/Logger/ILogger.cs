@@ -1,0 +1,16 @@
+using System;
+
+namespace AlbeRix.Logger
+{
+    /// <summary>
+    /// Diese Schnittstelle stellt die nutzbaren Methoden des Loggers dar
+    /// </summary>
+    internal interface ILogger
+    {
+        /// <summary>
+        /// With PrintToConsole false, the message is written to the log file only.
+        /// </summary>
+        void LogMessage(string Message, bool PrintToConsole = true, ELogMessageType LogMessageType = ELogMessageType.Info);
+        void LogException(Exception Exception);
+    }
+}
