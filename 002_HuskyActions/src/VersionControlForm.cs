@@ -1,4 +1,3 @@
-using Husky.Common;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

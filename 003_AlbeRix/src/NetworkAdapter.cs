@@ -214,7 +214,7 @@ namespace AlbeRix
             }
 
             List<NetworkAdapter> NetworkAdapters = new List<NetworkAdapter>();
-            foreach (Device device in SetupAPI.GetDevices(SetupAPI.GUID_DEVINTERFACE_NETWORK_ENUMERATOR, bShowHiddenDevices))
+            foreach (AlbeRix.Native.Device device in SetupAPI.GetDevices(SetupAPI.GUID_DEVINTERFACE_NETWORK_ENUMERATOR, bShowHiddenDevices))
             {
                 if (!String.IsNullOrEmpty(device.Location))
                 {

@@ -36,6 +36,8 @@ namespace AlbeRix
     public static string GetAppVersion => System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
     public static string GetAppFolder => System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+
+    public static string GetMessage<T>(this T Value) where T : Enum => MessageAttribute.GetMessage(Value);
   }
 
   public static class ConsoleEx
@@ -262,6 +264,12 @@ namespace AlbeRix
       else
         return new Location(Location);
     }
+
+    /// <summary>
+    /// Null for a device with no location.
+    /// </summary>
+    public static Location CreateLocation(Native.Device Device)
+      => string.IsNullOrEmpty(Device.Location) ? null : CreateLocation(Device.Location);
   }
 
   internal struct IPAddress

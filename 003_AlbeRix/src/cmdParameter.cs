@@ -5,7 +5,7 @@ using System.Management;
 using System.Text.RegularExpressions;
 
 using BkNetCfgDll.NET;
-using BkNetCfgDll.NET.BkNetCfgDll;
+using static BkNetCfgDll.NET.BkNetCfgDll;
 using System.IO;
 
 namespace AlbeRix
