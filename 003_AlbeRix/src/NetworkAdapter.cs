@@ -246,7 +246,9 @@ namespace AlbeRix
             // Within each group, ChildIndex counts from 0 in descending Location order. For
             // example, three adapters under one root get 0, 1 and 2, and the highest Location gets
             // 0. The alias lookup uses this index, so changing the sort changes every alias.
-            NetworkAdapters.GroupBy(GetRootIdentifier).ToList().ForEach(delegate (IGrouping<string, NetworkAdapter> x)
+            // Present and hidden adapters are numbered apart, so an old adapter gets the index of
+            // the present one that took its slot.
+            NetworkAdapters.GroupBy(x => new { Root = GetRootIdentifier(x), x.IsPresent }).ToList().ForEach(x =>
             {
                 int ChildIndex = 0;
                 foreach (NetworkAdapter networkAdapter in x.OrderByDescending(delegate (NetworkAdapter n)

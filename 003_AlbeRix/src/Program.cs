@@ -55,11 +55,9 @@ namespace AlbeRix
 			{
 				OldNics = oldNics;
 				NewNic = newNic;
-				// SingleOrDefault auto-selects only when exactly one old adapter shares the slot.
-				// With zero it gives null, so "select" becomes pending. With two or more it throws
-				// rather than returning null, so the constructor fails for a slot that held
-				// several old adapters.
-				SelectedOldNIC = OldNics.SingleOrDefault();
+				// Auto-selects only when exactly one old adapter shares the slot. Otherwise it is
+				// null, so "select" becomes pending.
+				SelectedOldNIC = OldNics.Count == 1 ? OldNics[0] : null;
 				CheckPendingActions();
 			}
 

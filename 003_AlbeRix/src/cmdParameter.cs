@@ -143,9 +143,9 @@ namespace AlbeRix
 
             // At least one adapter filter is required, otherwise there is nothing to select an
             // adapter by.
-            if (string.IsNullOrEmpty(options.NicAlias) && string.IsNullOrEmpty(options.HardwareId) && options.Location == null && string.IsNullOrEmpty(options.PCIRootBusID))
+            if (string.IsNullOrEmpty(options.NicAlias) && string.IsNullOrEmpty(options.HardwareId) && options.Location == null && string.IsNullOrEmpty(options.PCIRootBusID) && string.IsNullOrEmpty(options.PCIRootBusLocation))
             {
-                Logger.LogMessage(string.Format("Missing /{0}, /{1}, /{2} or /{3}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID), true, ELogMessageType.Info);
+                Logger.LogMessage(string.Format("Missing /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PCIRootBusLocation), true, ELogMessageType.Info);
                 return false;
             }
 
@@ -253,7 +253,7 @@ option immediately before /?.
             string d = "";
             // With DHCP only /d is written; static addresses and gateways are emitted only for a
             // static configuration.
-            if (NetworkAdapter.EnableDHCP(Options.eIPType.IPv4))
+            if (NetworkAdapter.DHCPIsEnabled(Options.eIPType.IPv4))
             {
                 d = " /" + PEnableDHCP;
             }
@@ -422,11 +422,12 @@ Usage:
 
     To configure Adapter 1: "+ Helper.GetAppName + $@" /{PCIRootBusLocation}=""PCI bus 0, device 1, function 1,0""  
     To configure Adapter 2: "+ Helper.GetAppName + $@" /{PCIRootBusLocation}=""PCI bus 0, device 1, function 1,0""", ECommandGroup.Filter, (o, PCIRootBus, Logger) => { 
-                // Same rules as /pcirootbusid, but the first element is stored as the root bus
-                // location instead of its id.
+                // A root bus location holds commas itself, so the last element is the child index
+                // (0 when there is only one element) and the ones before it, joined again, are the
+                // location.
                 try { 
-                    o.PCIRootBusLocation = PCIRootBus[0]; 
-                    o.PCIRootBusIndex = PCIRootBus.Length > 1 ? Convert.ToUInt32(PCIRootBus[1]) : 0; 
+                    o.PCIRootBusLocation = string.Join(",", PCIRootBus.Take(Math.Max(PCIRootBus.Length - 1, 1))); 
+                    o.PCIRootBusIndex = PCIRootBus.Length > 1 ? Convert.ToUInt32(PCIRootBus.Last()) : 0; 
 
                     return true; 
                 } catch (FormatException) { } 

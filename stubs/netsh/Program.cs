@@ -4,6 +4,7 @@
 // writing InterfaceMetric or EnableDHCP in the Tcpip (Tcpip6) interface key of the connection with
 // that name, in the registry of the stand-in machine.
 using System;
+using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 
@@ -20,6 +21,8 @@ static class Program
             return 1;
         }
 
+        // The connection of a device still on the machine (the device list in windir) that has the name.
+        var devices = File.ReadAllLines(Path.Combine(Environment.GetEnvironmentVariable("windir"), "devices")).Select(line => line.Split('\t')[0]);
         string guid;
         using (RegistryKey network = Registry.LocalMachine.OpenSubKey(NetworkClass))
         {
@@ -27,7 +30,8 @@ static class Program
             {
                 using (RegistryKey connection = network.OpenSubKey(g + "\\Connection"))
                 {
-                    return args[4].Equals(connection?.GetValue("Name") as string, StringComparison.OrdinalIgnoreCase);
+                    return args[4].Equals(connection?.GetValue("Name") as string, StringComparison.OrdinalIgnoreCase)
+                        && devices.Contains(connection.GetValue("PnPInstanceId") as string, StringComparer.OrdinalIgnoreCase);
                 }
             });
         }
@@ -48,7 +52,6 @@ static class Program
                 tcpip.SetValue("EnableDHCP", 1, RegistryValueKind.DWord);
             }
         }
-        Console.WriteLine("Ok.");
         return 0;
     }
 }
