@@ -132,6 +132,49 @@ namespace Tests
                 Assert.Equal(16, forced.ExitCode);
                 Assert.Contains(B + ": driver", forced.Output);
                 Assert.Equal(devices, machine.Read("devices"));
+
+                // With no driver in the store that fits Ethernet 2, the driver step has nothing to offer.
+                File.WriteAllText(Path.Combine(machine.Folder, "INF", "oem2.inf"), machine.Read("INF/oem2.inf").Replace("DEV_1533", "DEV_FFFF"));
+                var noDriver = machine.Answer("driver-0\nabort\n", "/restorenetwork");
+                Assert.Equal(0, noDriver.ExitCode);
+                Assert.Contains("No compatible driver found for Ethernet 2", noDriver.Output);
+            }
+        }
+
+        [Fact]
+        public void RestoreNetworkWithTwoOldCardsInOneSlot()
+        {
+            // A second old card sits on a third root port with root port 1's hardware ID; grouped
+            // by root location, both old cards share the slot of Ethernet 2. A third old card, with
+            // a binding that Ethernet 3 lacks, takes the slot of Ethernet 3.
+            string aliasFile = Path.Combine(StandInMachine.Root, "003_AlbeRix", "bin", "Debug", "net48", "NICAlias.xml");
+            byte[] alias = File.ReadAllBytes(aliasFile);
+            const string F = @"PCI\VEN_8086&DEV_1533&SUBSYS_00008086&REV_03\4&5d5d5d5&0&00E1";
+            using (StandInMachine machine = new StandInMachine())
+            {
+                try
+                {
+                    File.WriteAllText(aliasFile, File.ReadAllText(aliasFile).Replace("RootHardwareID", "RootLocation"));
+                    File.AppendAllText(Path.Combine(machine.Folder, "devices"), string.Join("\n",
+                        @"PCI\VEN_8086&DEV_A110&SUBSYS_72708086&REV_F1\3&11583659&0&E2|ACPI\PNP0A08\0|1|{4D36E97D-E325-11CE-BFC1-08002BE10318}|PCI bus 0, device 28, function 2|PCI Express Root Port|PCI\VEN_8086&DEV_A110|",
+                        @"PCI\VEN_8086&DEV_10D3&SUBSYS_00008086&REV_00\4&3c3c3c3&0&00E2|PCI\VEN_8086&DEV_A110&SUBSYS_72708086&REV_F1\3&11583659&0&E2|0|{4D36E972-E325-11CE-BFC1-08002BE10318}|PCI bus 3, device 0, function 0|Intel(R) 82574L Gigabit Network Connection|PCI\VEN_8086&DEV_10D3|oem3.inf",
+                        F + @"|PCI\VEN_8086&DEV_A111&SUBSYS_72708086&REV_F1\3&11583659&0&E1|0|{4D36E972-E325-11CE-BFC1-08002BE10318}|PCI bus 2, device 0, function 0|Intel(R) I210 Gigabit Network Connection|PCI\VEN_8086&DEV_1533|oem2.inf").Replace('|', '\t') + "\n");
+                    File.AppendAllText(Path.Combine(machine.Folder, "bindings"), F + "\tms_lldp\t1\n");
+
+                    var driverFirst = machine.Answer("driver-0\n0\nabort\n", "/restorenetwork");
+                    Assert.Equal(0, driverFirst.ExitCode);
+                    Assert.Matches(@"\|0 +\|Plant LAN, +\|Ethernet 2 +\|select", driverFirst.Output);
+                    Assert.Contains("Select the old network adapter first", driverFirst.Output);
+
+                    // The removed slot has no old card selected; the retry commands still come.
+                    var retry = machine.Answer("remove-0\nstartrestore\n", "/restorenetwork");
+                    Assert.Equal(11, retry.ExitCode);
+                    Assert.Contains(@"""/pcirootbusid=PCI\VEN_8086&DEV_A111,0""", retry.Output);
+                }
+                finally
+                {
+                    File.WriteAllBytes(aliasFile, alias);
+                }
             }
         }
 

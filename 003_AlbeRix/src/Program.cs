@@ -198,22 +198,35 @@ namespace AlbeRix
 			}
 
 			/// <summary>
-			/// Repeats until a valid index is entered. With no compatible drivers this loop never
-			/// ends. The chosen INF is written onto the selected old adapter, which
-			/// ImportConfiguration later reads.
+			/// Repeats until a valid index is entered. It returns without a choice when no old
+			/// adapter is selected yet, when there are no compatible drivers, or when input ends.
+			/// The chosen INF is written onto the selected old adapter, which ImportConfiguration
+			/// later reads.
 			/// </summary>
 			private void ChooseDriver()
 			{
+				if (SelectedOldNIC == null)
+				{
+					Program.Logger.LogMessage("Select the old network adapter first", logType: ELogMessageType.Error);
+					return;
+				}
 				Driver selectedDriver = null;
 				List<Driver> compatibleDrivers = NetworkAdapter.GetCompatibleDriver(NewNic.PnPDeviceID);
+				if (compatibleDrivers.Count == 0)
+				{
+					Program.Logger.LogMessage($"No compatible driver found for {NewNic.Name}", logType: ELogMessageType.Error);
+					return;
+				}
 				do
 				{
 					Program.Logger.LogMessage($"Select one of the drivers (Currently: {SelectedOldNIC?.InfFile ?? "None"})", logType: ELogMessageType.Info);
 					int i = 0;
 					compatibleDrivers.ForEach(driver => Program.Logger.LogMessage($"{i++}: {driver.Description} ({driver.FilePath})", logType: ELogMessageType.Info));
 					Console.Write("Index:");
+					string input = Console.ReadLine();
+					if (input == null) return;
 					// Parsing as uint rejects negative input without a separate check.
-					if (!uint.TryParse(Console.ReadLine(), out uint index) || index >= compatibleDrivers.Count)
+					if (!uint.TryParse(input, out uint index) || index >= compatibleDrivers.Count)
 					{
 						Console.Clear();
 						continue;
@@ -226,7 +239,7 @@ namespace AlbeRix
 
 			/// <summary>
 			/// Repeats until the typed name matches an old adapter, ignoring case. A blank or
-			/// unknown name simply asks again.
+			/// unknown name simply asks again; the end of input returns without a selection.
 			/// </summary>
 			private void ChooseNIC()
 			{
@@ -238,6 +251,7 @@ namespace AlbeRix
 					OldNics.ForEach(x => Program.Logger.LogMessage(x.Name ?? "", logType: ELogMessageType.Info));
 					Console.Write("Enter name:");
 					string name = Console.ReadLine();
+					if (name == null) return;
 					Program.Logger.LogMessage("User selected: " + name, consoleOnly: false, logType: ELogMessageType.Info);
 					selectNetAdapter = OldNics.FirstOrDefault(x => x.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
 				}
@@ -429,9 +443,9 @@ namespace AlbeRix
 					{
 						ConsoleEx.WriteLine($"Import-failed: {import.NewNic.Name} {ifImport.GetMessage()}", ConsoleColor.Red);
 						ConsoleEx.WriteLine($"Use the following commands to try again:\r\n\r\n{ifImport.GetMessage()}", ConsoleColor.Red);
-						// Prints commands for every match, including disabled ones and ones
-						// already imported.
-						_ImportNetworkCards.ForEach(nicCMD => Console.WriteLine(cmdParameter.BuildCommand(nicCMD.SelectedOldNIC)));
+						// Prints commands for every match with a selected old adapter, including
+						// disabled ones and ones already imported.
+						_ImportNetworkCards.Where(nicCMD => nicCMD.SelectedOldNIC != null).ToList().ForEach(nicCMD => Console.WriteLine(cmdParameter.BuildCommand(nicCMD.SelectedOldNIC)));
 						return ifImport;
 					}
 					else
