@@ -234,6 +234,7 @@ namespace Tests
             {
                 Assert.Equal(2, machine.Run("/alias=NIC-09", "/display").ExitCode);
                 Assert.Equal(3, machine.Run("/hardwareid=DEV_1533", "/display").ExitCode);
+                Assert.Equal(2, machine.Run("/location=1,0,0,0", "/display").ExitCode);
             }
         }
 

@@ -64,6 +64,7 @@ namespace Tests
         [InlineData("/gateway parameter requires /address", "/alias=NIC-00", "/gateway=192.0.2.1")]
         [InlineData("Metric must be in range", "/alias=NIC-00", "/metric=10000")]
         [InlineData("Invalid parameter given", "/alias=NIC-00", "/unknown")]
+        [InlineData("Only use one of", "/alias=NIC-00", @"/hardwareid=PCI\VEN_8086&DEV_15B7")]
         public void RejectsInvalidArguments(string message, params string[] args)
         {
             Assert.False(Parse(new Options(), args));

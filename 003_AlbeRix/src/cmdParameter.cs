@@ -149,9 +149,9 @@ namespace AlbeRix
                 return false;
             }
 
-            if (!string.IsNullOrEmpty(options.NicAlias) && !string.IsNullOrEmpty(options.HardwareId) && options.Location != null && !string.IsNullOrEmpty(options.PCIRootBusID))
+            if (new[] { !string.IsNullOrEmpty(options.NicAlias), !string.IsNullOrEmpty(options.HardwareId), options.Location != null, !string.IsNullOrEmpty(options.PCIRootBusID), !string.IsNullOrEmpty(options.PCIRootBusLocation) }.Count(x => x) > 1)
             {
-                Logger.LogMessage(string.Format("Only use one of /{0}, /{1}, /{2} or /{3}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID), true, ELogMessageType.Info);
+                Logger.LogMessage(string.Format("Only use one of /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PCIRootBusLocation), true, ELogMessageType.Info);
                 return false;
             }
 
@@ -348,8 +348,8 @@ Usage:
             {
                 // When every comma-separated part is an unsigned number, two parts make a USB
                 // location and three parts a PCI location, e.g. "8,0,0" becomes
-                // PCILocation(8,0,0). Any part that is not a number makes the whole text a plain
-                // Location.
+                // PCILocation(8,0,0). Any other count of parts, or any part that is not a number,
+                // makes the whole text a plain Location.
                 var s = sLocation.Split(',');
 
                 if (s.All(x => uint.TryParse(x, out var p)))
@@ -364,6 +364,10 @@ Usage:
                     else if (Locations.Length == 3)
                     {
                         o.Location = new PCILocation(Locations[0], Locations[1], Locations[2]);
+                    }
+                    else
+                    {
+                        o.Location = new Location(sLocation);
                     }
                 }
                 else
