@@ -58,6 +58,13 @@ namespace Tests
             Assert.Equal(GroupBy.RootLocation, alias.GetGroupByFeature("MB-C30"));
             Assert.Equal(GroupBy.RootHardwareID, alias.GetGroupByFeature("MB-OTHER"));
             Assert.Null(Alias(null, new List<RootDevice> { new RootDevice { RootIdentifier = "ROOT-A" } }, new List<StaticNIC>()).GetAlias("", "MB-C30", "ROOT-A", 0));
+
+            // An alias file without an Alias element, and no alias file at all, name no adapter.
+            NICAlias withoutAlias = Alias("LAN", new List<RootDevice> { new RootDevice { RootIdentifier = "ROOT-A" } }, new List<StaticNIC>());
+            withoutAlias.Alias = null;
+            Assert.Null(withoutAlias.GetAlias("", "MB-C30", "ROOT-A", 0));
+            Assert.Null(new NICAlias().GetAlias("", "MB-C30", "ROOT-A", 0));
+            Assert.Equal(GroupBy.RootHardwareID, new NICAlias().GetGroupByFeature("MB-C30"));
         }
 
         [Fact]
@@ -75,6 +82,7 @@ namespace Tests
             Assert.Equal(7, new TCPIPRegistry("A", "7", RegistryValueKind.DWord).Value);
             Assert.Equal(8L, new TCPIPRegistry("B", "8", RegistryValueKind.QWord).Value);
             Assert.Equal("x", new TCPIPRegistry("C", "x", RegistryValueKind.String).Value);
+            Assert.Equal("%SystemRoot%", new TCPIPRegistry("H", "%SystemRoot%", RegistryValueKind.ExpandString).Value);
             Assert.Throws<FormatException>(() => new TCPIPRegistry("D", "x", RegistryValueKind.DWord));
             Assert.Throws<NotSupportedException>(() => new TCPIPRegistry("E", "00", RegistryValueKind.Binary));
             Assert.Throws<NotSupportedException>(() => new TCPIPRegistry("F", "a", RegistryValueKind.MultiString));

@@ -31,9 +31,10 @@ namespace AlbeRix
 				case RegistryValueKind.Binary:
 					throw new NotSupportedException("REG_BINARY not supported");
 				case RegistryValueKind.ExpandString:
+					this.Value = Value;
 					break;
 				case RegistryValueKind.MultiString:
-					throw new NotSupportedException("REG_EXPAND_SZ not supported");
+					throw new NotSupportedException("REG_MULTI_SZ not supported");
 				case RegistryValueKind.String:
 					this.Value = Value;
 					break;

@@ -17,7 +17,7 @@ namespace AlbeRix.Alias
         /// two entries match both the mainboard and all required devices.
         /// </summary>
         private Device GetDevice(string Mainboard)
-            => Devices
+            => Devices?
                 .Where(x => x.Mainboard?.Equals(Mainboard, StringComparison.InvariantCultureIgnoreCase) ?? false)
                 .Where(x => x.RequiredDevices.All(d => SetupAPI.FindDevice(d.HardwareID)))
                 .SingleOrDefault();
@@ -52,7 +52,7 @@ namespace AlbeRix.Alias
                                 false);
                     // MaxChilds bounds the child index; with the default of 1, only index 0 gets a
                     // name.
-                    if (RootDevice != null && RootDevice.MaxChilds > ChildIndex && Alias.Name != null)
+                    if (RootDevice != null && RootDevice.MaxChilds > ChildIndex && Alias?.Name != null)
                     {
                         // Padded to two digits, e.g. Name "LAN", StartIndex 1, ChildIndex 2 gives
                         // "LAN-03". From 100 upward the number has three digits.
