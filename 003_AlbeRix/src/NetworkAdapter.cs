@@ -36,14 +36,15 @@ namespace AlbeRix
         {
             // WQL string literals treat a backslash as an escape, so each backslash in the device
             // instance ID is doubled to match the stored PnPDeviceID.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapter WHERE PnPDeviceID=\"" + PnPDeviceID.Replace("\\", "\\\\") + "\"");
-            ManagementObjectCollection res = searcher.Get();
-
-            // Returns the first match, or null when no Win32_NetworkAdapter has this ID, for
-            // example when the device is not present.
-            foreach (ManagementObject mgmtObject in res)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapter WHERE PnPDeviceID=\"" + PnPDeviceID.Replace("\\", "\\\\") + "\""))
+            using (ManagementObjectCollection res = searcher.Get())
             {
-                return mgmtObject;
+                // Returns the first match, or null when no Win32_NetworkAdapter has this ID, for
+                // example when the device is not present.
+                foreach (ManagementObject mgmtObject in res)
+                {
+                    return mgmtObject;
+                }
             }
 
             return null;
@@ -55,12 +56,13 @@ namespace AlbeRix
         /// </summary>
         private static ManagementObject getAdapterConfig(string Guid)
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE SettingID=\"" + Guid + "\"");
-            ManagementObjectCollection res = searcher.Get();
-
-            foreach (ManagementObject mgmtObject in res)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE SettingID=\"" + Guid + "\""))
+            using (ManagementObjectCollection res = searcher.Get())
             {
-                return mgmtObject;
+                foreach (ManagementObject mgmtObject in res)
+                {
+                    return mgmtObject;
+                }
             }
 
             return null;
@@ -90,6 +92,7 @@ namespace AlbeRix
                         Guid = SubKeyName;
                         return subKey;
                     }
+                    subKey?.Dispose();
                 }
             }
 
@@ -354,6 +357,7 @@ namespace AlbeRix
                 // static DNS servers.
                 _DNSAddress.Add(IPType, DNS.Split(',').ToList());
             }
+            regKey?.Dispose();
         }
 
         public override string ToString()
