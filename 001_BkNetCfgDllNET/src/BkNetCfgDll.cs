@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace BkNetCfgDll.NET
@@ -130,10 +131,10 @@ namespace BkNetCfgDll.NET
             if (size > 0)
             {
                 // The array is sized from the count returned by the first call; the native side
-                // fills it in place and may update size again.
+                // fills it in place and may update size again, so only that many are kept.
                 Binding[] ListBindings = new Binding[size];
                 ListBindingsNative(DeviceInstanceId, ListBindings, ref size);
-                bindings = new List<Binding>(ListBindings);
+                bindings = new List<Binding>(ListBindings.Take(size));
             }
 
             return bindings;
