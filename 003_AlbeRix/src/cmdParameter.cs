@@ -141,15 +141,16 @@ namespace AlbeRix
                 }
             }
 
-            // At least one adapter filter is required, otherwise there is nothing to select an
+            // Exactly one adapter filter is required: without one there is nothing to select an
             // adapter by.
-            if (string.IsNullOrEmpty(options.NicAlias) && string.IsNullOrEmpty(options.HardwareId) && options.Location == null && string.IsNullOrEmpty(options.PCIRootBusID) && string.IsNullOrEmpty(options.PCIRootBusLocation))
+            int filterCount = new[] { !string.IsNullOrEmpty(options.NicAlias), !string.IsNullOrEmpty(options.HardwareId), options.Location != null, !string.IsNullOrEmpty(options.PCIRootBusID), !string.IsNullOrEmpty(options.PCIRootBusLocation) }.Count(x => x);
+            if (filterCount == 0)
             {
                 Logger.LogMessage(string.Format("Missing /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PCIRootBusLocation), true, ELogMessageType.Info);
                 return false;
             }
 
-            if (new[] { !string.IsNullOrEmpty(options.NicAlias), !string.IsNullOrEmpty(options.HardwareId), options.Location != null, !string.IsNullOrEmpty(options.PCIRootBusID), !string.IsNullOrEmpty(options.PCIRootBusLocation) }.Count(x => x) > 1)
+            if (filterCount > 1)
             {
                 Logger.LogMessage(string.Format("Only use one of /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PCIRootBusLocation), true, ELogMessageType.Info);
                 return false;
