@@ -252,7 +252,7 @@ namespace AlbeRix
 					Console.Write("Enter name:");
 					string name = Console.ReadLine();
 					if (name == null) return;
-					Program.Logger.LogMessage("User selected: " + name, consoleOnly: false, logType: ELogMessageType.Info);
+					Program.Logger.LogMessage("User selected: " + name, PrintToConsole: false, logType: ELogMessageType.Info);
 					selectNetAdapter = OldNics.FirstOrDefault(x => x.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
 				}
 
@@ -530,7 +530,7 @@ DNS: {(dns.Count == 0 ? "automatic" : string.Join(" | ", dns.Select(x => x).ToAr
 		{
 			try
 			{
-				Logger.LogMessage(ErrorLevel.GetMessage(), consoleOnly: false, logType: ELogMessageType.Info);
+				Logger.LogMessage(ErrorLevel.GetMessage(), PrintToConsole: false, logType: ELogMessageType.Info);
 			}
 			catch (Exception) { }
 

@@ -71,15 +71,15 @@ namespace AlbeRix.Logger
         {
             // Only the top message reaches the console; the stack trace and the chain of inner
             // exceptions go to the file only.
-            Exception innerMostException = Exception;
-            LogMessage(innerMostException.Message, true, ELogMessageType.Error);
-            LogMessage("Exception: " + innerMostException.StackTrace, false, ELogMessageType.Error);
+            Exception currentException = Exception;
+            LogMessage(currentException.Message, true, ELogMessageType.Error);
+            LogMessage("Exception: " + currentException.StackTrace, false, ELogMessageType.Error);
 
             do
             {
-                LogMessage($"{innerMostException.GetType()}: {innerMostException.Message}", false, ELogMessageType.Error);
-                innerMostException = innerMostException.InnerException;
-            } while (innerMostException != null);
+                LogMessage($"{currentException.GetType()}: {currentException.Message}", false, ELogMessageType.Error);
+                currentException = currentException.InnerException;
+            } while (currentException != null);
         }
     }
 }

@@ -8,9 +8,9 @@ namespace AlbeRix.Logger
     internal interface ILogger
     {
         /// <summary>
-        /// With consoleOnly false, the message is written to the log file only.
+        /// With PrintToConsole false, the message is written to the log file only.
         /// </summary>
-        void LogMessage(string Message, bool consoleOnly = true, ELogMessageType logType = ELogMessageType.Info);
+        void LogMessage(string Message, bool PrintToConsole = true, ELogMessageType logType = ELogMessageType.Info);
         void LogException(Exception Exception);
     }
 }
