@@ -22,7 +22,7 @@ namespace AlbeRix
 				eImportAction.startrestore,
 				eImportAction.abort,
 			};
-			public static readonly eImportAction[] AllActions = ((eImportAction[])Enum.GetValues(typeof(eImportAction))).ToArray();
+			public static readonly eImportAction[] AllActions = (eImportAction[])Enum.GetValues(typeof(eImportAction));
 			public static IEnumerable<string> AllActionsNames = AllActions.Select(x => x.ToString());
 			public static IEnumerable<string> AdapterActionsNames = AdapterActions.Select(x => x.ToString());
 			public static IEnumerable<string> SoloActionNames = SoloAction.Select(x => x.ToString());
@@ -119,11 +119,11 @@ namespace AlbeRix
 					List<string> actions = ifNics.PendingActions.Select(p => p.ToString()).ToList();
 					if (actions.Count > 0)
 					{
-						ConsoleEx.Write((FormatList(actions)).PadRight(maxCharAction), ConsoleColor.Red);
+						ConsoleEx.Write(FormatList(actions).PadRight(maxCharAction), ConsoleColor.Red);
 					}
 					else
 					{
-						ConsoleEx.Write(("OK").PadRight(maxCharAction), ConsoleColor.Green);
+						ConsoleEx.Write("OK".PadRight(maxCharAction), ConsoleColor.Green);
 					}
 					Console.WriteLine("|");
 				}
@@ -514,7 +514,7 @@ Driver: {adapter.InfFile ?? "Unknown"}
 ----IPv4----
 Metric: {adapter.GetInterfaceMetric(Options.eIPType.IPv4)}
 IPs: {(adapter.DHCPIsEnabled(Options.eIPType.IPv4) ? "DHCP" : string.Join(" | ", adapter.GetIPAddress(Options.eIPType.IPv4).Select(x => x.ToString()).ToArray()))}{(adapter.DHCPIsEnabled(Options.eIPType.IPv4) ? "" : $"\r\nGateway: {string.Join(" | ", adapter.GetStaticGateway(Options.eIPType.IPv4).Select(x => x.Gateway).ToArray())}")}
-DNS: {(dns.Count == 0 ? "automatic" : string.Join(" | ", dns.Select(x => x).ToArray()))}
+DNS: {(dns.Count == 0 ? "automatic" : string.Join(" | ", dns))}
 
 ----Bindings----
 {string.Format("{0,-30} {1,-10} {2}", "Binding", "Enabled", "Displayname")}
@@ -546,35 +546,35 @@ DNS: {(dns.Count == 0 ? "automatic" : string.Join(" | ", dns.Select(x => x).ToAr
 			// Selectors take precedence in this order: alias, root bus id, root bus location,
 			// location, then a substring of the PnP device id. Only the first one given is used.
 			// The whole list is scanned so that ambiguous matches can be counted.
-			foreach (NetworkAdapter networkAdapter2 in networkAdapters)
+			foreach (NetworkAdapter adapter in networkAdapters)
 			{
 				bool matching = false;
 				if (options.NicAlias != null)
 				{
-					matching = options.NicAlias.Equals(networkAdapter2.Alias, StringComparison.InvariantCultureIgnoreCase);
+					matching = options.NicAlias.Equals(adapter.Alias, StringComparison.InvariantCultureIgnoreCase);
 				}
 				else if (options.PCIRootBusID != null)
 				{
-					matching = options.PCIRootBusID.Equals(networkAdapter2.PCIRootBusHardwareId, StringComparison.InvariantCultureIgnoreCase) && networkAdapter2.PCIRootBusChildIndex == options.PCIRootBusIndex;
+					matching = options.PCIRootBusID.Equals(adapter.PCIRootBusHardwareId, StringComparison.InvariantCultureIgnoreCase) && adapter.PCIRootBusChildIndex == options.PCIRootBusIndex;
 				}
 				else if (options.PCIRootBusLocation != null)
 				{
-					matching = options.PCIRootBusLocation.Equals(networkAdapter2.PCIRootBusDevice.Location, StringComparison.InvariantCultureIgnoreCase) && networkAdapter2.PCIRootBusChildIndex == options.PCIRootBusIndex;
+					matching = options.PCIRootBusLocation.Equals(adapter.PCIRootBusDevice.Location, StringComparison.InvariantCultureIgnoreCase) && adapter.PCIRootBusChildIndex == options.PCIRootBusIndex;
 				}
 				else if (options.Location != null)
 				{
-					matching = options.Location.Equals(networkAdapter2.Location);
+					matching = options.Location.Equals(adapter.Location);
 				}
 				else
 				{
 					// This is a substring match, so a short HardwareId can match several devices
 					// and end in ERROR_NETWORK_TO_MANY_MATCHES.
-					matching = networkAdapter2.PnPDeviceID.IndexOf(options.HardwareId, StringComparison.InvariantCultureIgnoreCase) >= 0;
+					matching = adapter.PnPDeviceID.IndexOf(options.HardwareId, StringComparison.InvariantCultureIgnoreCase) >= 0;
 				}
 
 				if (matching)
 				{
-					networkAdapter = networkAdapter2;
+					networkAdapter = adapter;
 					NICMatchCount++;
 				}
 			}
