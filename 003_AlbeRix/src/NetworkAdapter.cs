@@ -233,17 +233,11 @@ namespace AlbeRix
             // location, or by the root bus hardware ID.
             if (NICAlias.GetGroupByFeature(Mainboard) == GroupBy.RootLocation)
             {
-                GetRootIdentifier = delegate (NetworkAdapter x)
-                {
-                    return x.PCIRootBusDevice?.Location;
-                };
+                GetRootIdentifier = x => x.PCIRootBusDevice?.Location;
             }
             else
             {
-                GetRootIdentifier = delegate (NetworkAdapter x)
-                {
-                    return x.PCIRootBusHardwareId;
-                };
+                GetRootIdentifier = x => x.PCIRootBusHardwareId;
             }
 
             // Within each group, ChildIndex counts from 0 in descending Location order. For
@@ -254,10 +248,7 @@ namespace AlbeRix
             NetworkAdapters.GroupBy(x => new { Root = GetRootIdentifier(x), x.IsPresent }).ToList().ForEach(x =>
             {
                 int ChildIndex = 0;
-                foreach (NetworkAdapter networkAdapter in x.OrderByDescending(delegate (NetworkAdapter n)
-                {
-                    return n.Location;
-                }))
+                foreach (NetworkAdapter networkAdapter in x.OrderByDescending(n => n.Location))
                 {
                     networkAdapter.PCIRootBusChildIndex = ChildIndex;
                     networkAdapter.Alias = NICAlias.GetAlias(Device, Mainboard, GetRootIdentifier(networkAdapter), ChildIndex);
@@ -332,9 +323,7 @@ namespace AlbeRix
             // Gateway metrics are stored as strings and converted to ushort. A value that is not a
             // number in the ushort range throws. Mismatched gateway and metric counts give an
             // empty list.
-            ushort[] GatewayMetric = regKey?.GetValue("DefaultGatewayMetric", new string[] { })
-                                    as string[] != null ? (regKey.GetValue("DefaultGatewayMetric", new string[] { })
-                                    as string[]).Select(x => Convert.ToUInt16(x))?.ToArray() : null;
+            ushort[] GatewayMetric = (regKey?.GetValue("DefaultGatewayMetric", new string[] { }) as string[])?.Select(x => Convert.ToUInt16(x)).ToArray();
             if (Gateway == null || GatewayMetric == null || Gateway.Length != GatewayMetric.Length)
             {
                 _GatewayAddress.Add(IPType, new List<GatewayAddress>());
@@ -528,14 +517,8 @@ namespace AlbeRix
             if (ManagementObject != null && IPType == Options.eIPType.IPv4)
             {
                 Logger.LogMessage($"{this} {IPType}", true, ELogMessageType.Info);
-                IPs.ForEach(delegate (IPAddress x)
-                {
-                    Logger.LogMessage($"{this} set IP/Subnet: " + x.ToString(), true, ELogMessageType.Info);
-                });
-                Gateways.ForEach(delegate (GatewayAddress x)
-                {
-                    Logger.LogMessage($"{this} set gateways: " + x.ToString(), true, ELogMessageType.Info);
-                });
+                IPs.ForEach(x => Logger.LogMessage($"{this} set IP/Subnet: " + x.ToString(), true, ELogMessageType.Info));
+                Gateways.ForEach(x => Logger.LogMessage($"{this} set gateways: " + x.ToString(), true, ELogMessageType.Info));
 
                 try
                 {
@@ -638,7 +621,7 @@ namespace AlbeRix
             Logger.LogMessage($"{this} install driver: {InfFile}", true, ELogMessageType.Info);
             bool ret = SetupAPI.InstallDriver(this.PnPDeviceID, InfFile);
 
-            if (ret == true)
+            if (ret)
             {
                 Logger.LogMessage($"{this} wait adapter: {InfFile}", true, ELogMessageType.Info);
                 ManualResetEvent WaitForEnable = new ManualResetEvent(false);
@@ -647,7 +630,7 @@ namespace AlbeRix
                     bool Enabled = false;
                     do
                     {
-                        Enabled = Convert.ToInt32((GetMgmtObject(PnPDeviceID))["NetConnectionStatus"]) != 0;
+                        Enabled = Convert.ToInt32(GetMgmtObject(PnPDeviceID)["NetConnectionStatus"]) != 0;
                     } while (!Enabled);
                     WaitForEnable.Set();
                 });
