@@ -91,7 +91,7 @@ namespace AlbeRix
         {
             // Only "Key=value" matches; a bare key returns false, and the key match ignores case
             // while the value keeps its case.
-            if (Parameter.StartsWith(Key + "=", StringComparison.InvariantCultureIgnoreCase))
+            if (Parameter.StartsWith(Key + Helper.ParamValueCharacter, StringComparison.InvariantCultureIgnoreCase))
             {
                 // The value is everything after the first '=', so "dns=a=b" yields "a=b".
                 object o = Parameter.Substring(Key.Length + 1);
@@ -99,7 +99,7 @@ namespace AlbeRix
                 {
                     // A list value is split on commas with empty entries kept, so "a,,b" gives
                     // three items and an empty value gives one empty string.
-                    o = (o as string).Split(',');
+                    o = (o as string).Split(Helper.ParamSeperator);
                 }
                 // Convert.ChangeType handles string and the primitive types; a value that does not
                 // parse, such as "abc" for int, throws FormatException instead of returning false.

@@ -19,7 +19,7 @@ namespace AlbeRix
         public const string PHardwareId = "hardwareid";
         public const string PNicAlias = "alias";
         public const string PPCIRootBusID = "pcirootbusid";
-        public const string PCIRootBusLocation = "pcirootbuslocation";
+        public const string PPCIRootBusLocation = "pcirootbuslocation";
         public const string PInstallProtocol = "iprotocol";
         public const string PLocation = "location";
         public const string PName = "name";
@@ -146,13 +146,13 @@ namespace AlbeRix
             int filterCount = new[] { !string.IsNullOrEmpty(options.NicAlias), !string.IsNullOrEmpty(options.HardwareId), options.Location != null, !string.IsNullOrEmpty(options.PCIRootBusID), !string.IsNullOrEmpty(options.PCIRootBusLocation) }.Count(x => x);
             if (filterCount == 0)
             {
-                Logger.LogMessage(string.Format("Missing /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PCIRootBusLocation), true, ELogMessageType.Info);
+                Logger.LogMessage(string.Format("Missing /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PPCIRootBusLocation), true, ELogMessageType.Info);
                 return false;
             }
 
             if (filterCount > 1)
             {
-                Logger.LogMessage(string.Format("Only use one of /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PCIRootBusLocation), true, ELogMessageType.Info);
+                Logger.LogMessage(string.Format("Only use one of /{0}, /{1}, /{2}, /{3} or /{4}", PNicAlias, PLocation, PHardwareId, PPCIRootBusID, PPCIRootBusLocation), true, ELogMessageType.Info);
                 return false;
             }
 
@@ -249,7 +249,7 @@ option immediately before /?.
             // An empty IPv4 DNS list is written as /dns=auto, which the /dns parser reads back as
             // automatic DNS.
             string s = Helper.GetAppName + string.Format(" \"/{0}={1},{2}\"", PPCIRootBusID, NetworkAdapter.PCIRootBusHardwareId, NetworkAdapter.PCIRootBusChildIndex) +
-                        @" ""/installdriver=" + NetworkAdapter.InfFile + @""" ""/" + PName + "=" + NetworkAdapter.Name + @""" ""/" + PeProtocol + "=" + string.Join(",", NetworkAdapter.Bindings.Where(x => x.Enabled).Select(x => x.Name).ToList()) + @""" ""/" + PdProtocol + "=" + string.Join(",", NetworkAdapter.Bindings.Where(x => !x.Enabled).Select(x => x.Name).ToList()) + @""" ""/" + PDNS + "=" + (DNS.Count == 0 ? PDNSAUTO : string.Join(",", DNS)) + @"""";
+                        @" ""/" + PInstallDriver + "=" + NetworkAdapter.InfFile + @""" ""/" + PName + "=" + NetworkAdapter.Name + @""" ""/" + PeProtocol + "=" + string.Join(",", NetworkAdapter.Bindings.Where(x => x.Enabled).Select(x => x.Name).ToList()) + @""" ""/" + PdProtocol + "=" + string.Join(",", NetworkAdapter.Bindings.Where(x => !x.Enabled).Select(x => x.Name).ToList()) + @""" ""/" + PDNS + "=" + (DNS.Count == 0 ? PDNSAUTO : string.Join(",", DNS)) + @"""";
 
             string d = "";
             // With DHCP only /d is written; static addresses and gateways are emitted only for a
@@ -351,9 +351,9 @@ Usage:
                 // location and three parts a PCI location, e.g. "8,0,0" becomes
                 // PCILocation(8,0,0). Any other count of parts, or any part that is not a number,
                 // makes the whole text a plain Location.
-                var s = sLocation.Split(',');
+                var s = sLocation.Split(Helper.ParamSeperator);
 
-                if (s.All(x => uint.TryParse(x, out var p)))
+                if (s.All(x => uint.TryParse(x, out _)))
                 {
                     var Locations = s.Select(uint.Parse).ToArray();
 
@@ -410,7 +410,7 @@ Usage:
 
                 return false; 
             }),
-            new ParameterCommand<string[]>(PCIRootBusLocation, "unique | used to specify the parent root bus of network adapter", $@"This option can be used instead of /{PPCIRootBusID}
+            new ParameterCommand<string[]>(PPCIRootBusLocation, "unique | used to specify the parent root bus of network adapter", $@"This option can be used instead of /{PPCIRootBusID}
 
 Use /{PList} to find the parent root bus location / childindex for your adapter
 
@@ -425,8 +425,8 @@ Usage:
     Root 1 ------ Adapter 1 (index 0)
     Root 2 ------ Adapter 2 (index 0)
 
-    To configure Adapter 1: "+ Helper.GetAppName + $@" /{PCIRootBusLocation}=""PCI bus 0, device 1, function 1,0""  
-    To configure Adapter 2: "+ Helper.GetAppName + $@" /{PCIRootBusLocation}=""PCI bus 0, device 1, function 1,0""", ECommandGroup.Filter, (o, PCIRootBus, Logger) => { 
+    To configure Adapter 1: "+ Helper.GetAppName + $@" /{PPCIRootBusLocation}=""PCI bus 0, device 1, function 1,0""  
+    To configure Adapter 2: "+ Helper.GetAppName + $@" /{PPCIRootBusLocation}=""PCI bus 0, device 1, function 1,0""", ECommandGroup.Filter, (o, PCIRootBus, Logger) => { 
                 // A root bus location holds commas itself, so the last element is the child index
                 // (0 when there is only one element) and the ones before it, joined again, are the
                 // location.
@@ -444,7 +444,7 @@ Usage:
 The driver will be added to the Windows driverstore when its not available yet.
 
 usage:
-{Helper.GetAppName} /installdriver=<infpath>
+{Helper.GetAppName} /{PInstallDriver}=<infpath>
 ", ECommandGroup.Configuration, (o, driverpath, Logger) => { if (!File.Exists(driverpath)) { Logger.LogMessage(driverpath + " was not found", true, ELogMessageType.Info); return false; } o.InstallDriver = driverpath; return true; }),
             new ParameterCommand<string>(PName, "change the name of the adapter", $@"The name of a network adapter is used to identify the adapter inside of the windows system
 
@@ -620,7 +620,7 @@ Usage:
                 // Only the first element is compared with "auto".
                 o.StaticDNS = new List<string>();
 
-                if (!DNS[0].Equals("auto", StringComparison.InvariantCultureIgnoreCase))
+                if (!DNS[0].Equals(PDNSAUTO, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Every server must be a valid IPv4 address; one bad entry rejects the whole
                     // list.
