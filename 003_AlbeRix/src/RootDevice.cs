@@ -1,4 +1,3 @@
-using BkNetCfgDll;
 using AlbeRix.Native;
 
 namespace AlbeRix

@@ -40,7 +40,7 @@ namespace AlbeRix.Alias
                                 .Equals(RootIdentifier, StringComparison.InvariantCultureIgnoreCase) ?? false) 
                             && static_nic.ChildIndex == ChildIndex
                         select static_nic.Name
-                    ).FirstOrDefault() ?? null;
+                    ).FirstOrDefault();
                 }
                 else
                 {
