@@ -132,9 +132,9 @@ namespace BkNetCfgDll.NET
             {
                 // The array is sized from the count returned by the first call; the native side
                 // fills it in place and may update size again, so only that many are kept.
-                Binding[] ListBindings = new Binding[size];
-                ListBindingsNative(DeviceInstanceId, ListBindings, ref size);
-                bindings = new List<Binding>(ListBindings.Take(size));
+                Binding[] listedBindings = new Binding[size];
+                ListBindingsNative(DeviceInstanceId, listedBindings, ref size);
+                bindings = new List<Binding>(listedBindings.Take(size));
             }
 
             return bindings;
