@@ -438,7 +438,7 @@ namespace AlbeRix
             procInfo.WindowStyle = ProcessWindowStyle.Hidden;
             procInfo.UseShellExecute = true;
 
-            using (var proc = System.Diagnostics.Process.Start(procInfo))
+            using (var proc = Process.Start(procInfo))
             {
                 return proc.WaitForExit(5000);
             }
@@ -654,7 +654,7 @@ namespace AlbeRix
             return false;
         }
 
-        public static List<AlbeRix.Native.Driver> GetCompatibleDriver(string PnPDeviceID)
+        public static List<Driver> GetCompatibleDriver(string PnPDeviceID)
         {
             return SetupAPI.GetCompatibleDrivers(PnPDeviceID);
         }

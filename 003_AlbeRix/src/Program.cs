@@ -377,7 +377,7 @@ namespace AlbeRix
 			// Only adapters that are not present are uninstalled. The loop keeps going after a
 			// failure so that every device is tried, and the combined result is reported at the
 			// end.
-			List<NetworkAdapter> _RemoveNICs = NetworkAdapter.GetNetworkAdapters(true, Logger).Where(x => x.IsPresent == false).ToList();
+			List<NetworkAdapter> _RemoveNICs = NetworkAdapter.GetNetworkAdapters(true, Logger).Where(x => !x.IsPresent).ToList();
 
 			bool uninstall_success = true;
 			foreach (var nic in _RemoveNICs)
@@ -393,8 +393,8 @@ namespace AlbeRix
 		private static eErrorLevel ImportNetworkCards(bool bForce)
 		{
 			List<NetworkAdapter> _list_networkAdapters = NetworkAdapter.GetNetworkAdapters(true, Logger);
-			List<NetworkAdapter> _OldNIC = _list_networkAdapters.Where(x => x.IsPresent == false).ToList();
-			List<NetworkAdapter> _NewNIC = _list_networkAdapters.Where(x => x.IsPresent == true).ToList();
+			List<NetworkAdapter> _OldNIC = _list_networkAdapters.Where(x => !x.IsPresent).ToList();
+			List<NetworkAdapter> _NewNIC = _list_networkAdapters.Where(x => x.IsPresent).ToList();
 			// Old (not present) adapters are grouped by PCI root bus id plus child index, then
 			// inner-joined to present adapters with the same key. An old group with no present
 			// counterpart is dropped, and so is a present adapter with no old group. If two
