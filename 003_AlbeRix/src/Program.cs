@@ -219,7 +219,7 @@ namespace AlbeRix
 				}
 				do
 				{
-					Program.Logger.LogMessage($"Select one of the drivers (Currently: {SelectedOldNIC?.InfFile ?? "None"})", logType: ELogMessageType.Info);
+					Program.Logger.LogMessage($"Select one of the drivers (Currently: {SelectedOldNIC.InfFile ?? "None"})", logType: ELogMessageType.Info);
 					int i = 0;
 					compatibleDrivers.ForEach(driver => Program.Logger.LogMessage($"{i++}: {driver.Description} ({driver.FilePath})", logType: ELogMessageType.Info));
 					Console.Write("Index:");
